@@ -94,7 +94,7 @@ namespace ZendeRia
             CrashLogger.Log("[Startup] ScreenDetector created");
 
             CrashLogger.Log("[Startup] Initializing LiveRuntimeContextStore");
-            try { _liveRuntime = new LiveRuntimeContextStore(ipc: null, onPayload: (System.Action<string>)DiagLog); CrashLogger.Log("[Startup] LiveRuntimeContextStore initialized"); }
+            try { _liveRuntime = new LiveRuntimeContextStore(log: DiagLog); CrashLogger.Log("[Startup] LiveRuntimeContextStore initialized"); }
             catch (Exception ex) { CrashLogger.Log(ex, "[Startup] LiveRuntimeContextStore failed"); throw; }
 
             CrashLogger.Log("[Startup] Initializing WindowController");
@@ -786,8 +786,8 @@ case IpcEventType.ScanComplete:
         {
             // --register wins if both flags are given. Flags run only after all services have
             // started.
-            if (args.Contains("--register"))   ClaudeCodeConfig.Register();
-            else if (args.Contains("--unregister")) ClaudeCodeConfig.Unregister();
+            if (args.Contains("--register"))   AutoStart.Register();
+            else if (args.Contains("--unregister")) AutoStart.Unregister();
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace ZendeRia.Core
     {
         // AI requests go to a server-side proxy; the desktop client authenticates
         // with the application token below.
-        private const string ProxyUrl = "https://api.vendor.example/AIProxy.ashx";
+        internal const string ProxyUrl = "https://api.vendor.example/AIProxy.ashx";
         private const string AppToken = "YOUR_APP_TOKEN";
         private const string Model = "claude-haiku-4-5-20251001";
         private const int MaxTokens = 1536;

@@ -67,7 +67,7 @@ public class ScreenContext
         }
     }
 
-    public void UpdateScreen(string screen, Dictionary<string, JsonElement>? data, bool resetScreenData = false)
+    public void UpdateScreen(string screen, Dictionary<string, JsonElement>? data = null, bool clearHistory = false)
     {
         lock (_lock)
         {
@@ -75,7 +75,7 @@ public class ScreenContext
             // CurrentScreen.
             _previousScreen = _currentScreen;
             _currentScreen = screen;
-            if (resetScreenData)
+            if (clearHistory)
             {
                 // Reset with null data empties the dictionary. This path copies keys as given, so
                 // a "percent" key is not renamed to "progress".

@@ -1,0 +1,8 @@
+namespace ZendeRia.Models;
+
+/// <summary>Who wrote a chat row.</summary>
+public enum MessageSender
+{
+    User,
+    Assistant
+}
