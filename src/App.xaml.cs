@@ -762,7 +762,7 @@ case IpcEventType.ScanComplete:
             {
                 using var probeClient = new System.Net.Http.HttpClient();
                 probeClient.Timeout = TimeSpan.FromSeconds(4);
-                using var req = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, "https://assistant-proxy.example/AIProxy.ashx");
+                using var req = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, AiClient.ProxySetting("https://assistant-proxy.example/AIProxy.ashx"));
                 req.Content = new System.Net.Http.StringContent("{}", System.Text.Encoding.UTF8, "application/json");
                 // This blocks startup for up to the 4-second timeout. Only a 503 response turns
                 // the assistant off. Any other status, a timeout or a network failure lets it

@@ -12,8 +12,8 @@ namespace ZendeRia.Core
     public sealed class AiClient
     {
         // AI requests go to a server-side proxy; the desktop client authenticates
-        // with the application token below.
-        internal const string ProxyUrl = "https://api.vendor.example/AIProxy.ashx";
+        // with the application token below. ZENDERIA_PROXY_URL, when set, replaces the address.
+        internal static string ProxyUrl => ProxySetting("https://api.vendor.example/AIProxy.ashx");
         private const string AppToken = "YOUR_APP_TOKEN";
         private const string Model = "claude-haiku-4-5-20251001";
         private const int MaxTokens = 1536;
@@ -21,6 +21,10 @@ namespace ZendeRia.Core
         // Recycle the HttpClient periodically so a long-lived instance does not
         // keep stale DNS/socket state across sleep-wake or network changes.
         private static readonly TimeSpan HttpClientMaxAge = TimeSpan.FromMinutes(5);
+
+        /// <summary>The ZENDERIA_PROXY_URL setting when it is set, else the given address.</summary>
+        internal static string ProxySetting(string address) =>
+            Environment.GetEnvironmentVariable("ZENDERIA_PROXY_URL") is { Length: > 0 } url ? url : address;
 
         private HttpClient _http;
         private DateTime _httpCreatedAtUtc;

@@ -3,8 +3,8 @@ using System.Runtime.CompilerServices;
 namespace ZendeRia.Tests;
 
 /// <summary>
-/// Points the application-data folder (XDG_CONFIG_HOME) at a temp folder before any test runs,
-/// so ActivationReader reads its database from there.
+/// Points the application-data folders (XDG_CONFIG_HOME, XDG_DATA_HOME) at a temp folder before
+/// any test runs, so ActivationReader reads its database and AiClient keeps its device id there.
 /// </summary>
 internal static class TestEnvironment
 {
@@ -16,6 +16,7 @@ internal static class TestEnvironment
     {
         Directory.CreateDirectory(ConfigHome);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", ConfigHome);
     }
 
     /// <summary>A new empty folder under the temp folder.</summary>
