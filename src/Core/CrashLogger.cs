@@ -9,7 +9,7 @@ namespace ZendeRia.Core;
 /// </summary>
 public static class CrashLogger
 {
-    internal static readonly string LogPath = Path.Combine(Path.GetTempPath(), "ZendeRia_crash.log");
+    private static readonly string LogPath = Path.Combine(Path.GetTempPath(), "ZendeRia_crash.log");
     private static readonly object _lock = new();
 
     /// <summary>Marks the start of a run with the process, version and OS.</summary>
