@@ -187,7 +187,7 @@ namespace ZendeRia.Core
 
         // ---- Dict helpers ---------------------------------------------------
 
-        private static string Str(Dictionary<string, JsonElement> data, string key)
+        internal static string Str(Dictionary<string, JsonElement> data, string key)
         {
             if (!data.TryGetValue(key, out var el))
                 return "";

@@ -20,7 +20,7 @@ namespace ZendeRia.Core
 
     /// <summary>
     /// The scan values of a runtime snapshot as display text, for log lines. A missing key reads
-    /// as "". Progress comes from "progress", else "percent", and carries a "%" when present.
+    /// as "", another value than a string as its JSON text. Progress comes from "progress", else "percent", and carries a "%" when present.
     /// </summary>
     public sealed record LiveScanState(
         string ProgressText,
@@ -34,26 +34,18 @@ namespace ZendeRia.Core
     {
         public static LiveScanState From(Dictionary<string, JsonElement> data)
         {
-            var progress = Text(data, "progress");
+            var progress = LiveRuntimeContextStore.Str(data, "progress");
             if (progress.Length == 0)
-                progress = Text(data, "percent");
+                progress = LiveRuntimeContextStore.Str(data, "percent");
             return new LiveScanState(
                 progress.Length == 0 ? "" : progress + "%",
-                Text(data, "files_found"),
-                Text(data, "current_file"),
-                Text(data, "scan_speed"),
-                Text(data, "scan_status"),
-                Text(data, "scan_type"),
-                Text(data, "elapsed_time"),
-                Text(data, "selected_drive"));
-        }
-
-        // Strings as they are; numbers and other values as their raw JSON text.
-        private static string Text(Dictionary<string, JsonElement> data, string key)
-        {
-            if (!data.TryGetValue(key, out var el))
-                return "";
-            return el.ValueKind == JsonValueKind.String ? el.GetString() ?? "" : el.ToString();
+                LiveRuntimeContextStore.Str(data, "files_found"),
+                LiveRuntimeContextStore.Str(data, "current_file"),
+                LiveRuntimeContextStore.Str(data, "scan_speed"),
+                LiveRuntimeContextStore.Str(data, "scan_status"),
+                LiveRuntimeContextStore.Str(data, "scan_type"),
+                LiveRuntimeContextStore.Str(data, "elapsed_time"),
+                LiveRuntimeContextStore.Str(data, "selected_drive"));
         }
     }
 }
