@@ -26,10 +26,10 @@ public sealed class AppSession
     /// <summary>The turns sent to the AI as history.</summary>
     public List<ConversationTurn> History { get; } = new();
 
-    /// <summary>Empties both the chat rows and the AI history.</summary>
+    /// <summary>Empties the AI history and removes the chat rows, except the welcome row.</summary>
     public void ClearHistory()
     {
-        Messages.Clear();
+        foreach (var row in Messages.Where(m => !m.IsWelcome).ToList()) Messages.Remove(row);
         History.Clear();
     }
 }
