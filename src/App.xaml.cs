@@ -689,7 +689,7 @@ case IpcEventType.ScanComplete:
         // HELPERS
         // ════════════════════════════════════════════════════════════════════
 
-        private static string Str(Dictionary<string, System.Text.Json.JsonElement>? d, string key)
+        internal static string Str(Dictionary<string, System.Text.Json.JsonElement>? d, string key)
             => d?.TryGetValue(key, out var v) == true && v.ValueKind == System.Text.Json.JsonValueKind.String ? v.GetString() ?? "" : "";
         private static int Int(Dictionary<string, System.Text.Json.JsonElement>? d, string key)
             => d?.TryGetValue(key, out var v) == true && v.ValueKind == System.Text.Json.JsonValueKind.Number ? v.GetInt32() : 0;

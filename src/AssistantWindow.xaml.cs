@@ -279,14 +279,11 @@ public partial class AssistantWindow : Window
     /// </summary>
     public static string DeriveScanPhase(Dictionary<string, JsonElement> data)
     {
-        var phase = Text(data, "ScanPhase");
+        var phase = App.Str(data, "ScanPhase");
         if (phase.Contains("Deep", StringComparison.OrdinalIgnoreCase)) return "Deep";
         if (phase.Contains("Quick", StringComparison.OrdinalIgnoreCase)) return "Quick";
-        return Text(data, "scan_type");
+        return App.Str(data, "scan_type");
     }
-
-    private static string Text(Dictionary<string, JsonElement> data, string key) =>
-        data.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() ?? "" : "";
 
     public void UpdateScanProgress(int progress, int files, string elapsed, string scanType, string drive,
         bool running, bool completed, bool aborted) => Ui(() =>
