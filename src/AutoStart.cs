@@ -16,6 +16,10 @@ static class AutoStart
         if (countKey == null) return;
         int count = (int)(countKey.GetValue("ProductCount", 0) ?? 0);
         countKey.SetValue("ProductCount", count + 1);
+
+        // Start at logon for the current user, the same key that Unregister deletes.
+        using var runKey = Registry.CurrentUser.CreateSubKey(RunKey);
+        runKey?.SetValue(AppName, $"\"{Environment.ProcessPath}\"");
     }
 
     public static void Unregister()

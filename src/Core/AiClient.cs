@@ -138,6 +138,7 @@ namespace ZendeRia.Core
 
             if (response == null)
                 throw new HttpRequestException("Unable to connect to the server. Please check your internet connection and retry after some time.");
+            using var responseScope = response;
 
             if (!response.IsSuccessStatusCode)
             {

@@ -1519,7 +1519,7 @@ LANGUAGE:
                 "The user is on the 'Find Physical Disk' screen. It shows physical disks and lost partitions not visible in the normal drive list.",
 
             "ConnectingDrive" or "ConnectingDrivePage" =>
-                $"Zentemex Recover is connecting to{driveStr} and preparing a {scanLabel}. " +
+                $"Zentemex Recover is connecting to the drive and preparing a {scanLabel}{driveStr}. " +
                 $"A countdown (5–1) is showing. This normally lasts a few seconds.",
 
             "ScanningPage" or "ScanRunning" or "Scanning" =>
