@@ -246,11 +246,11 @@ public partial class AssistantWindow : Window
 
     // ── Licence banner ────────────────────────────────────────────────────
 
-    public void ConfirmActivation(bool isExpired) => Ui(() =>
+    public void ConfirmActivation(bool isExpired)
     {
         if (isExpired) SetExpired();
         else ClearExpired();
-    });
+    }
 
     public void SetExpired() => Ui(() =>
     {
@@ -337,8 +337,8 @@ public partial class AssistantWindow : Window
     {
         if (_peekClosed) return;
         var area = SystemParameters.WorkArea;
-        _peek.Left = area.Right - _peek.Width - 12;
-        _peek.Top = area.Bottom - _peek.Height - 12;
+        _peek.Left = area.Right - _peek.Width - WindowController.Margin;
+        _peek.Top = area.Bottom - _peek.Height - WindowController.Margin;
         _peek.Show();
     }
 

@@ -8,7 +8,7 @@ namespace ZendeRia;
 /// </summary>
 public sealed class WindowController
 {
-    private const double Margin = 12;
+    internal const double Margin = 12;
     private static readonly Duration SlideDuration = new(TimeSpan.FromMilliseconds(250));
     private bool _shown;
 
