@@ -102,7 +102,7 @@ namespace ZendeRia
             catch (Exception ex) { CrashLogger.Log(ex, "[Startup] WindowController failed"); throw; }
 
             CrashLogger.Log("[Startup] Creating AssistantWindow");
-            try { _window = new AssistantWindow(_sessions, _ai, _ipc, _liveRuntime, _windowController, AssistantInteractionMode.InternalActionsOnly, diag: (System.Action<string>)DiagLog); CrashLogger.Log("[Startup] AssistantWindow created"); }
+            try { _window = new AssistantWindow(_sessions, _ai, _ipc, _liveRuntime, _windowController, AssistantInteractionMode.InternalActionsOnly, diag: DiagLog); CrashLogger.Log("[Startup] AssistantWindow created"); }
             catch (Exception ex) { CrashLogger.Log(ex, "[Startup] AssistantWindow constructor failed"); throw; }
 
             CrashLogger.Log("[Startup] Creating TrayIconManager");
@@ -343,8 +343,7 @@ namespace ZendeRia
 
                     var scanPct     = msg.Data.TryGetValue("progress",      out var p)  && p.ValueKind  == JsonValueKind.Number ? p.GetInt32() : 0;
                     var scanDrive   = msg.Data.TryGetValue("selected_drive",out var sd) && sd.ValueKind == JsonValueKind.String ? sd.GetString() ?? "" : "";
-                    var scanType    = msg.Data.TryGetValue("scan_type",     out var st) && st.ValueKind == JsonValueKind.String ? st.GetString() ?? "" : "";
-                    scanType = AssistantWindow.DeriveScanPhase(msg.Data);
+                    var scanType    = AssistantWindow.DeriveScanPhase(msg.Data);
                     var scanFiles   = msg.Data.TryGetValue("files_found",   out var f)  && f.ValueKind  == JsonValueKind.Number ? f.GetInt32()  : 0;
                     var scanElapsed = msg.Data.TryGetValue("elapsed_time",  out var el) && el.ValueKind == JsonValueKind.String ? el.GetString() ?? "" : "";
 
@@ -412,12 +411,10 @@ case IpcEventType.ScanComplete:
                     var totalFiles = msg.Data?.TryGetValue("files_found", out var tf) == true && tf.ValueKind == JsonValueKind.Number
                         ? tf.GetInt32() : 0;
 
-                    var compScanType0 = msg.Data?.TryGetValue("scan_type", out var stC) == true && stC.ValueKind == JsonValueKind.String ? stC.GetString() ?? "" : "";
-                    if (msg.Data != null)
-                        compScanType0 = AssistantWindow.DeriveScanPhase(msg.Data);
+                    var compScanType = msg.Data != null ? AssistantWindow.DeriveScanPhase(msg.Data) : "";
                     // A completion event always reports 100% with completed set. The drive is left
                     // empty because the event's drive is not read here.
-                    _window.UpdateScanProgress(100, totalFiles, "", compScanType0, "", false, true, false);
+                    _window.UpdateScanProgress(100, totalFiles, "", compScanType, "", false, true, false);
                     _window.AddInsightCard("✅", $"Scan complete — {totalFiles:N0} files found",
                         "Select the files you need and click Recover.",
                         ZendeRia.Models.InsightAccents.Discovery);
