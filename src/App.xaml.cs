@@ -270,8 +270,8 @@ namespace ZendeRia
 
                 case IpcEventType.ScreenChanged:
                 case IpcEventType.UserAction:
-                    var session2 = _sessions!.Get(msg.SessionId);
-                    if (session2 is null) break;
+                    var screenSession = _sessions!.Get(msg.SessionId);
+                    if (screenSession is null) break;
                     // Trace every screen navigation event received by the assistant.
                     try
                     {
@@ -289,9 +289,9 @@ namespace ZendeRia
                     var isFreshScan = msg.Screen is "DriveSelection" or "Home";
                     if (isFreshScan)
                     {
-                        Dispatcher.BeginInvoke(() => session2.ClearHistory());
+                        Dispatcher.BeginInvoke(() => screenSession.ClearHistory());
                     }
-                    session2.ScreenContext.UpdateScreen(msg.Screen, msg.Data, clearHistory: isFreshScan);
+                    screenSession.ScreenContext.UpdateScreen(msg.Screen, msg.Data, clearHistory: isFreshScan);
                     if (msg.Data?.TryGetValue("is_activated", out var activeVal) == true)
                     {
                         // When is_activated is present, any value other than JSON true, including
@@ -315,7 +315,7 @@ namespace ZendeRia
                     }
                     _window!.UpdateStatus(msg.Screen);
                     _window.UpdateDynamicViewButton(msg.Screen);
-                    ProactiveHint(session2, msg.Screen, session2.ScreenContext.ScreenData);
+                    ProactiveHint(screenSession, msg.Screen, screenSession.ScreenContext.ScreenData);
                     break;
 
                 case IpcEventType.ScanProgress:
@@ -541,10 +541,10 @@ case IpcEventType.ScanComplete:
             {
                 // A non-blank selected_drive in the live state file wins over the pushed data. A
                 // missing file, bad JSON or a blank value falls back to the pushed selected_drive.
-                string fieldPath = Path.Combine(Path.GetTempPath(), "GarriVia_live_state.json");
-                if (File.Exists(fieldPath))
+                string liveStatePath = Path.Combine(Path.GetTempPath(), "GarriVia_live_state.json");
+                if (File.Exists(liveStatePath))
                 {
-                    using var doc = JsonDocument.Parse(File.ReadAllText(fieldPath));
+                    using var doc = JsonDocument.Parse(File.ReadAllText(liveStatePath));
                     if (doc.RootElement.TryGetProperty("selected_drive", out var liveDrive)
                         && liveDrive.ValueKind == JsonValueKind.String)
                     {
@@ -650,11 +650,11 @@ case IpcEventType.ScanComplete:
         {
             // With no data, no drive letter or no available_drives array, no estimate is added.
             if (data == null || string.IsNullOrEmpty(driveLetter)
-                || !data.TryGetValue("available_drives", out var decks)
-                || decks.ValueKind != System.Text.Json.JsonValueKind.Array) return "";
+                || !data.TryGetValue("available_drives", out var drives)
+                || drives.ValueKind != System.Text.Json.JsonValueKind.Array) return "";
 
             double capacityGb = 0;
-            foreach (var d in decks.EnumerateArray())
+            foreach (var d in drives.EnumerateArray())
             {
                 var letter = d.TryGetProperty("letter", out var lp) ? (lp.GetString() ?? "") : "";
                 if (!string.Equals(letter, driveLetter, StringComparison.OrdinalIgnoreCase)) continue;

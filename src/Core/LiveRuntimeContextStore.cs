@@ -241,7 +241,7 @@ namespace ZendeRia.Core
             data["save_running"] = JsonDocument.Parse("false").RootElement.Clone();
 
             // Returning to DriveSelection or Home stops the save without marking it completed.
-            var isRunningOrCompleted = screen.Equals(
+            var isIdle = screen.Equals(
                     "DriveSelection", StringComparison.OrdinalIgnoreCase)
                 || screen.Equals("Home", StringComparison.OrdinalIgnoreCase);
 
@@ -249,7 +249,7 @@ namespace ZendeRia.Core
                             && sc.ValueKind == JsonValueKind.True;
 
             // The completion screens mark the save completed unless it was cancelled.
-            if (!isRunningOrCompleted && !cancelled)
+            if (!isIdle && !cancelled)
                 data["save_completed"] = JsonDocument.Parse("true").RootElement.Clone();
         }
 
