@@ -60,8 +60,7 @@ namespace ZendeRia.Core
 
                 // Guard: do not downgrade the assistant's context with an older
                 // snapshot from the same (or an unknown) scan_session_id.
-                var currentSnapshot = session.ScreenContext.Snapshot();
-                var currentData = currentSnapshot.Item3;
+                var currentData = session.ScreenContext.Snapshot().Data;
                 // Applies before normalisation, so the raw snapshot is compared with what the
                 // session already holds.
                 if (IsStaleRuntimeData(currentData, runtimeData))
