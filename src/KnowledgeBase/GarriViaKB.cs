@@ -13,7 +13,7 @@ namespace ZendeRia.KnowledgeBase;
 public static class GarriViaKB
 {
     // Split so the large, never-changing KB body (BuildStaticPrompt) is one
-    // stable string, and only the small per-turn live state below changes.
+    // stable string, and only the small per-turn live state
     // (BuildVolatileContext) changes. BuildSystemPrompt concatenates them.
     public static string BuildStaticPrompt() => @"╔══════════════════════════════════════════════════════════════════════╗
 ║  SCOPE & DISCLAIMER — READ THIS FIRST, ALWAYS                      ║
